@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace BRAMENEX
+{
+    public abstract class AbstractScreenShot : MonoBehaviour
+    {
+        public static AbstractScreenShot Instance;
+        public abstract Task<string> ShotAndUploadAsync();
+    }
+}

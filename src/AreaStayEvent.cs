@@ -80,12 +80,12 @@ namespace BRAMENEX
 
         private async UniTask UploadDataAsync(CancellationToken token)
         {
-            await UniTask.Delay(TimeSpan.FromSeconds(ClientSettingManager.Instance.setting.dataTrackingStartSkipTime), cancellationToken:token);
+            await UniTask.Delay(TimeSpan.FromSeconds(CRSingleton<SettingManager>.Instance.setting.dataTrackingStartSkipTime), cancellationToken:token);
             token.ThrowIfCancellationRequested();
             while (true)
             {
                 UploadData();
-                await UniTask.Delay(TimeSpan.FromSeconds(ClientSettingManager.Instance.setting.dataTrackingInterval), cancellationToken:token);
+                await UniTask.Delay(TimeSpan.FromSeconds(CRSingleton<SettingManager>.Instance.setting.dataTrackingInterval), cancellationToken:token);
                 token.ThrowIfCancellationRequested();
             }
         }

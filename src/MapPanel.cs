@@ -47,6 +47,7 @@ namespace BRAMENEX
 		protected override async void OnInit(IUIData uiData = null)
 		{
             mData = uiData as MapPanelData ?? new MapPanelData();
+            mapBtnPrefab = Resources.Load<GameObject>("MapTeleportBtn");
 			
 			
 			MessageCenter.AddListenerEvent("SetMapTeleportBtn", SetBtns);

@@ -49,7 +49,7 @@ namespace BRAMENEX
             cts?.Cancel();
             data.stayDuration = (float)(DateTime.Now - startTime).TotalSeconds;
             data.stayStatus = StayStatus.Exit;
-            if (data.stayDuration > ClientSettingManager.Instance.setting.dataTrackingStartSkipTime)
+            if (data.stayDuration > CRSingleton<SettingManager>.Instance.setting.dataTrackingStartSkipTime)
             {
                 this.UploadData(data);
             }
@@ -76,13 +76,13 @@ namespace BRAMENEX
 
         protected async UniTask UploadDataAsync(CancellationToken token)
         {
-            await UniTask.Delay(TimeSpan.FromSeconds(ClientSettingManager.Instance.setting.dataTrackingStartSkipTime), cancellationToken:token);
+            await UniTask.Delay(TimeSpan.FromSeconds(CRSingleton<SettingManager>.Instance.setting.dataTrackingStartSkipTime), cancellationToken:token);
             token.ThrowIfCancellationRequested();
             while (true)
             {
                 data.stayDuration = (float)(DateTime.Now - startTime).TotalSeconds;
                 this.UploadData(data);
-                await UniTask.Delay(TimeSpan.FromSeconds(ClientSettingManager.Instance.setting.dataTrackingInterval),cancellationToken:token);
+                await UniTask.Delay(TimeSpan.FromSeconds(CRSingleton<SettingManager>.Instance.setting.dataTrackingInterval),cancellationToken:token);
                 token.ThrowIfCancellationRequested();
             }
         }

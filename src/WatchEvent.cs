@@ -16,7 +16,7 @@ using UnityEngine;
 namespace BRAMENEX
 {
     [AddComponentMenu("")]
-    public class WatchEvent : DataTrackingEvent
+    public class WatchEvent : DataTrackingEvent, IRayCastObj
     {
         protected System.DateTime startTime;
         NetDataBase netDataBase;
@@ -111,6 +111,11 @@ namespace BRAMENEX
 
         protected bool lookingAt = false;
 
+        public void RayCast()
+        {
+            StartWatch();
+        }
+
         void StartWatch()
         {
             lookingAt = true;
@@ -139,7 +144,7 @@ namespace BRAMENEX
                 // and 10 seconds.
                 data.stayDuration = (float)(System.DateTime.Now - startTime).TotalSeconds;
                 UploadData(data);
-                await UniTask.Delay(TimeSpan.FromSeconds(ClientSettingManager.Instance.setting.dataTrackingInterval), false, PlayerLoopTiming.Update, token);
+                await UniTask.Delay(TimeSpan.FromSeconds(CRSingleton<SettingManager>.Instance.setting.dataTrackingInterval), false, PlayerLoopTiming.Update, token);
                 token.ThrowIfCancellationRequested();
             }
         }

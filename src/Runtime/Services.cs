@@ -47,6 +47,11 @@ namespace BRAMENEX
             }
         }
 
+        public void Close()
+        {
+            socket.Abort();
+        }
+
         async void Receive()
         {
             var buffer = new byte[8192];

@@ -61,6 +61,7 @@ namespace BRAMENEX
         protected override void OnDestroy()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
+            dataChannel.Close();
         }
 
         protected override void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -35,6 +35,7 @@ public static class EngineHost
 
 	public static void Reset()
 	{
+		foreach (var g in Life.all.Where(g => g.tr.p == null).ToArray()) Life.Kill(g);
 		foreach (var g in Life.all) { g.destroyed = true; g.comps.ForEach(c => c.destroyed = true); }
 		Life.all.Clear(); Life.mbs.Clear(); Life.doomed.Clear(); Life.later.Clear(); Life.timers.Clear();
 		Life.quiet = 0; Life.MakeTemplate = false;

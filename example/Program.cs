@@ -132,7 +132,7 @@ static void BuildDemo()
     camera.tag = "MainCamera";
     camera.AddComponent<Camera>();
     var focus = new GameObject("FocusCamera");
-    focus.AddComponent<CinemachineVirtualCamera>();
+    focus.AddComponent<CinemachineVirtualCamera>().Priority = 0;
     focus.AddComponent<FocusOnCamera>();
     var map = new GameObject("MapCamera");
     map.transform.position = new Vector3(0, 30, 0);

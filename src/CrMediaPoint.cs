@@ -32,7 +32,7 @@ namespace BRAMENEX
                     Material m = r.sharedMaterial;
                     string[] mat = m.GetTexturePropertyNames();
                     int ix = System.Array.IndexOf(mat, "_BaseMap");
-                    if (ix > 0)
+                    if (ix >= 0)
                     {
                         materialProperties = new[] {"_BaseMap"};
                     }

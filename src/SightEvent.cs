@@ -64,6 +64,7 @@ namespace BRAMENEX
             cts?.Cancel();
             cts = new CancellationTokenSource();
             lookingAt = true;
+            data.stayStatus = StayStatus.Enter;
             data.startTime = startTime = DateTime.Now;
             if (netDataBase)
             {

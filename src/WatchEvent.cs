@@ -130,6 +130,7 @@ namespace BRAMENEX
                 data.materialType = netDataBase.data.mediaType;
             }
 
+            cts?.Cancel();
             cts = new System.Threading.CancellationTokenSource();
             UploadAsync(cts.Token).Forget();
         }

@@ -98,9 +98,9 @@ static void Show(GameObject go)
         var values = new Dictionary<string, object>();
         for (var type = component.GetType(); type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
         {
-            foreach (var member in type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            foreach (var member in type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
             {
-                if (member.Name.Contains('<')) continue;
+                if (member is PropertyInfo && type.Namespace?.StartsWith("BRAMENEX") == true) continue;
                 object value;
                 try { value = member is FieldInfo f ? f.GetValue(component) : member is PropertyInfo { CanRead: true } p && p.GetIndexParameters().Length == 0 ? p.GetValue(component) : null; }
                 catch { continue; }

@@ -8,7 +8,7 @@ var dataPath = Path.GetFullPath(args[0]);
 var port = args.Length > 1 ? int.Parse(args[1]) : 9999;
 var spaces = JsonNode.Parse(File.ReadAllText(dataPath))?["spaces"]?.AsObject() ?? new JsonObject();
 var dataFiles = Path.Combine(Path.GetDirectoryName(dataPath)!, "files");
-var uploads = Directory.Exists(dataFiles) ? dataFiles : Path.Combine(Path.GetTempPath(), "exhibition-files");
+var uploads = Path.Combine(Path.GetTempPath(), "exhibition-files");
 Directory.CreateDirectory(uploads);
 var logs = new JsonArray();
 var received = new List<string>();

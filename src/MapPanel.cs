@@ -183,6 +183,7 @@ namespace BRAMENEX
 			if (BirdViewBtn!=null)
 				BirdViewBtn.gameObject.SetActive(ClientManager.Instance.SceneMapSetting.birdViewMap==BirdViewType.默认模式);
 			
+			if (miniMapCam == null) miniMapCam = FindObjectOfType<MiniMap>();
 			if (miniMapCam!=null)
 				miniMapCam.gameObject.SetActive(ClientManager.Instance.SceneMapSetting.miniMap == MiniMapType.打开);
 		}

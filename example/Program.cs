@@ -94,9 +94,9 @@ static void Show(GameObject go)
     Console.WriteLine($"{go.name}: position {go.transform.position} active {go.activeSelf}");
     foreach (var component in go.GetComponents<Component>())
     {
-        if (component is Transform) continue;
+        if (component is Transform and not RectTransform) continue;
         var values = new Dictionary<string, object>();
-        for (var type = component.GetType(); type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
+        for (var type = component.GetType(); type != typeof(Behaviour) && type != typeof(Component) && type != typeof(Transform); type = type.BaseType)
         {
             foreach (var member in type.GetMembers(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {

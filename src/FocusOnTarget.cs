@@ -89,6 +89,7 @@ namespace BRAMENEX
                 // back.
                 _defaultPos = CameraTarget.transform.position;
                 _defaultRot = CameraTarget.transform.rotation;
+                cameraTargetEulerAngle = CameraTarget.transform.eulerAngles;
             }
 
             MessageCenter.AddListenerEvent("Orientation", SetCameraTargetRotate);

@@ -41,6 +41,8 @@ namespace BRAMENEX
             MainContainer.Container.Register<IVideoPlayer, MediaVideoPlayer>();
             MainContainer.Container.Inject(this);
             gameObject.AddComponent<ScreenShot>();
+            StringEventSystem.Global.Register<bool>("SetPlayerCtrlAct", on => { if (on) LocalPlayer.Instance?.UnlockInput(); else LocalPlayer.Instance?.LockInput(); })
+                .UnRegisterWhenGameObjectDestroyed(gameObject);
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 

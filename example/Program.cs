@@ -132,7 +132,7 @@ static void BuildDemo()
     camera.tag = "MainCamera";
     camera.AddComponent<Camera>();
     var focus = new GameObject("FocusCamera");
-    focus.AddComponent<CinemachineVirtualCamera>();
+    focus.AddComponent<CinemachineVirtualCamera>().Priority = 0;
     focus.AddComponent<FocusOnCamera>();
     var map = new GameObject("MapCamera");
     map.transform.position = new Vector3(0, 30, 0);
@@ -145,6 +145,7 @@ static void BuildDemo()
     miniMap.GetComponent<Camera>().orthographicSize = 10;
     miniMap.AddComponent<MiniMap>();
     var bgm = new GameObject("BGM").AddComponent<AudioSource>();
+    bgm.clip = AudioClip.Create("bgm", 1, 1, 44100, false);
     bgm.Play();
 
     new GameObject("SpawnPoint").AddComponent<PlayerSpawnPoint>().transform.position = new Vector3(0, 1, -8);

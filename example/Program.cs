@@ -75,6 +75,8 @@ static bool Run(string[] args)
         case "show":
             Show(Find(args[1]));
             break;
+        case null:
+            break;
         case "quit":
             return false;
         default:

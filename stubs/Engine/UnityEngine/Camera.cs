@@ -10,9 +10,8 @@ public sealed class Camera : Behaviour
 	public bool orthographic { get; set; }
 	public float orthographicSize { get; set; } = 5;
 	public float nearClipPlane { get; set; } = 0.3f;
-	public RenderTexture targetTexture { get; set; }
-	public int pixelWidth => targetTexture ? targetTexture.width : Screen.width;
-	public int pixelHeight => targetTexture ? targetTexture.height : Screen.height;
+	public int pixelWidth => Screen.width;
+	public int pixelHeight => Screen.height;
 	public float aspect => (float)pixelWidth / pixelHeight;
 	public static Camera main => Life.Live().Where(g => g.activeInHierarchy && g.CompareTag("MainCamera")).SelectMany(g => g.comps.OfType<Camera>()).FirstOrDefault(c => c.en);
 	float TanHalf => MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
@@ -37,5 +36,4 @@ public static class Gizmos
 {
 	public static Color color { get; set; }
 	public static void DrawSphere(Vector3 center, float radius) { }
-	public static void DrawLine(Vector3 from, Vector3 to) { }
 }

@@ -156,7 +156,6 @@ public static class Application
 	public static bool isPlaying { get; set; } = true;
 	public static bool isEditor => false;
 	public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-	public static void Quit() { }
 	internal static void Raise(string condition, string stack, LogType type)
 	{
 		foreach (var c in logMessageReceived?.GetInvocationList().Cast<LogCallback>() ?? Enumerable.Empty<LogCallback>())

@@ -161,7 +161,6 @@ public static class Mathf
 	public static float Sin(float f) => MathF.Sin(f);
 	public static float Cos(float f) => MathF.Cos(f);
 	public static float Atan2(float y, float x) => MathF.Atan2(y, x);
-	public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-6f);
 }
 
 public static class Random

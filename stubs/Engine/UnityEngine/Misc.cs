@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
 	{
 		internal Scene(string name) { this.name = name; }
 		public string name { get; }
-		public bool IsValid() => name != null;
 	}
 	public static class SceneManager
 	{
@@ -58,13 +57,9 @@ namespace UnityEngine.Video
 		public string url { get; set; }
 		public string targetMaterialProperty { get; set; } = "_MainTex";
 		public bool isPlaying { get; private set; }
-		public bool isPaused { get; private set; }
-		public RenderTexture targetTexture { get; set; }
-		public void Play() { isPlaying = true; isPaused = false; }
-		public void Pause() { isPlaying = false; isPaused = true; }
-		public void Stop() => isPlaying = isPaused = false;
+		public void Play() => isPlaying = true;
+		public void Stop() => isPlaying = false;
 		public void SetDirectAudioVolume(ushort trackIndex, float volume) => this.volume[trackIndex] = volume;
-		public float GetDirectAudioVolume(ushort trackIndex) => volume.TryGetValue(trackIndex, out var v) ? v : 1;
 	}
 }
 
@@ -171,6 +166,5 @@ namespace UnityEngine
 				: t.IsAssignableFrom(typeof(Texture2D)) ? new Texture2D(2, 2) { name = b } : null;
 			return (loaded[key] = o) as T;
 		}
-		public void Unload(bool unloadAllLoadedObjects) => loaded.Clear();
 	}
 }

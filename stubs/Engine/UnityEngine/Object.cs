@@ -29,7 +29,6 @@ public class Object
 	public override int GetHashCode() => id;
 
 	public static void Destroy(Object obj, float t = 0) => Life.Destroy(obj, t);
-	public static void DestroyImmediate(Object obj) => Life.Kill(obj);
 	public static void DontDestroyOnLoad(Object target) { var g = target as GameObject ?? (target as Component)?.go; if (g != null) g.tr.root.go.persistent = true; }
 	public static T Instantiate<T>(T original) where T : Object => (T)Life.Clone(original, null, true, null, null);
 	public static T Instantiate<T>(T original, Transform parent, bool worldSpace = false) where T : Object => (T)Life.Clone(original, parent, worldSpace, null, null);

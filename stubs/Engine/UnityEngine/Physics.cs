@@ -56,7 +56,6 @@ public class BoxCollider : Collider
 }
 public class MeshCollider : Collider
 {
-	public bool convex { get; set; }
 	internal override (Vector3 c, Vector3 s) Box => (Vector3.zero, Vector3.one);
 }
 
@@ -130,13 +129,10 @@ public class MeshRenderer : Renderer { }
 public class Material : Object
 {
 	readonly List<string> props;
-	readonly Dictionary<string, Texture> tex = new();
 	public Color color { get; set; } = Color.white;
-	public Material(Material source) { props = new(source.props); tex = new(source.tex); color = source.color; n = source.name; }
+	public Material(Material source) { props = new(source.props); color = source.color; n = source.name; }
 	// Host constructor.
 	public Material(params string[] texturePropertyNames) { props = new(texturePropertyNames); n = ""; }
 	public List<string> texturePropertyNames => props;
 	public string[] GetTexturePropertyNames() => props.ToArray();
-	public Texture GetTexture(string name) => tex.TryGetValue(name, out var t) ? t : null;
-	public void SetTexture(string name, Texture value) { tex[name] = value; if (!props.Contains(name)) props.Add(name); }
 }

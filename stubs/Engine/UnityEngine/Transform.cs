@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine;
 
-public class Transform : Component, IEnumerable
+public class Transform : Component
 {
 	internal Vector3 lp, ls = Vector3.one;
 	internal Quaternion lr = Quaternion.identity;
@@ -17,7 +17,6 @@ public class Transform : Component, IEnumerable
 	public Transform root => Up().Last();
 	public int childCount => kids.Count;
 	public Transform GetChild(int index) => kids[index];
-	public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
 	public Vector3 localPosition { get => lp; set => lp = value; }
 	public Quaternion localRotation { get => lr; set => lr = value.normalized; }
 	public Vector3 localScale { get => ls; set => ls = value; }
@@ -32,7 +31,6 @@ public class Transform : Component, IEnumerable
 	static Vector3 Div(Vector3 a, Vector3 b) => new(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 	public Vector3 TransformPoint(Vector3 v) { v = lp + lr * Vector3.Scale(ls, v); return p is null ? v : p.TransformPoint(v); }
 	public Vector3 InverseTransformPoint(Vector3 v) => Div(Quaternion.Inverse(lr) * ((p is null ? v : p.InverseTransformPoint(v)) - lp), ls);
-	public Vector3 TransformDirection(Vector3 v) => rotation * v;
 	public void SetParent(Transform parent) => SetParent(parent, true);
 	public void SetParent(Transform parent, bool worldPositionStays)
 	{

@@ -9,8 +9,6 @@ namespace QFramework
         public static LogLevel Level = LogLevel.Normal;
 
         public static void I(object msg, params object[] args) { if (Level >= LogLevel.Normal) Debug.Log(Format(msg, args)); }
-        public static void W(object msg, params object[] args) { if (Level >= LogLevel.Warning) Debug.LogWarning(Format(msg, args)); }
-        public static void E(object msg, params object[] args) { if (Level >= LogLevel.Error) Debug.LogError(Format(msg, args)); }
 
         static object Format(object msg, object[] args)
             => args == null || args.Length == 0 ? msg : string.Format(msg?.ToString() ?? "", args);

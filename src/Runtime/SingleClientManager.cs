@@ -130,7 +130,7 @@ namespace BRAMENEX
         /// </summary>
         public override async Task<bool> CheckUrlWhiteList(string url)
         {
-            return !setting.urlWhiteList || !Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.IsFile ||
+            return !setting.urlWhiteList || !Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.IsFile && !uri.IsUnc ||
                    uri.Host == setting.ip;
         }
 

@@ -23,6 +23,7 @@ boot.SetActive(false);
 var client = boot.AddComponent<SingleClientManager>();
 client.mapSetting = mapSetting;
 client.mainSceneName = "Demo";
+client.clientType = args.Contains("portal") ? ClientType.PORTAL : ClientType.CLIENT;
 boot.SetActive(true);
 
 var commands = new BlockingCollection<string>();
@@ -132,7 +133,7 @@ static void BuildDemo()
     camera.tag = "MainCamera";
     camera.AddComponent<Camera>();
     var focus = new GameObject("FocusCamera");
-    focus.AddComponent<CinemachineVirtualCamera>();
+    focus.AddComponent<CinemachineVirtualCamera>().Priority = 0;
     focus.AddComponent<FocusOnCamera>();
     var map = new GameObject("MapCamera");
     map.transform.position = new Vector3(0, 30, 0);
@@ -158,6 +159,10 @@ static void BuildDemo()
         media.materialProperties = new[] { "_MainTex" };
     }
     GameObject.Find("videoPoint").AddComponent<WatchEvent>();
+    var audioPoint = GameObject.Find("audioPoint");
+    audioPoint.SetActive(false);
+    audioPoint.AddComponent<ModelOutline>().model = Child(audioPoint, "AudioOutline", 0, 0, 0);
+    audioPoint.SetActive(true);
 
     var exhibit = Box("Exhibit", 6, 1, 6, Vector3.one);
     var exhibitFocus = exhibit.AddComponent<FocusOnTarget>();

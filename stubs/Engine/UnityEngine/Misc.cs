@@ -60,6 +60,7 @@ namespace UnityEngine.Video
 		public void Play() => isPlaying = true;
 		public void Stop() => isPlaying = false;
 		public void SetDirectAudioVolume(ushort trackIndex, float volume) => this.volume[trackIndex] = volume;
+		public float GetDirectAudioVolume(ushort trackIndex) => volume.TryGetValue(trackIndex, out var v) ? v : 1;
 	}
 }
 

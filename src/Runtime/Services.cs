@@ -112,8 +112,7 @@ namespace BRAMENEX
         {
             var uuid = response.SelectToken("response.uuid")?.ToString() ?? "";
             Action<JObject> callback;
-            lock (callbacks)
-                if (callbacks.Remove(uuid, out callback)) { }
+            lock (callbacks) callbacks.Remove(uuid, out callback);
             callback?.Invoke(response);
         }
     }

@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
 	// Runtime listeners only (not serialized, so copies start empty).
@@ -25,13 +24,6 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction call) => Remove(call);
 		public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
 	}
-	[Serializable]
-	public class UnityEvent<T0> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0> call) => calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => Remove(call);
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
-	}
 }
 
 namespace UnityEngine.EventSystems
@@ -42,7 +34,6 @@ namespace UnityEngine.EventSystems
 		static EventSystem cur;
 		public static EventSystem current { get => cur ??= new EventSystem(); set => cur = value; }
 		public bool IsPointerOverGameObject() => Input.pointerOverUI;
-		public bool IsPointerOverGameObject(int pointerId) => Input.pointerOverUI;
 	}
 }
 
@@ -51,20 +42,15 @@ namespace UnityEngine
 	public sealed class CanvasGroup : Behaviour
 	{
 		public float alpha { get; set; } = 1;
-		public bool interactable { get; set; } = true;
 	}
 }
 
 namespace UnityEngine.UI
 {
 	[RequireComponent(typeof(RectTransform))]
-	public class Graphic : UIBehaviour
-	{
-		public Color color { get; set; } = Color.white;
-		public RectTransform rectTransform => transform as RectTransform;
-	}
+	public class Graphic : UIBehaviour { }
 	public class Image : Graphic { }
-	public class RawImage : Graphic { public Texture texture { get; set; } }
+	public class RawImage : Graphic { }
 	public class Text : Graphic { public string text { get; set; } = ""; }
 	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour { public bool interactable { get; set; } = true; }

@@ -45,7 +45,6 @@ namespace UnityEngine.Playables
 	{
 		public PlayState state { get; private set; }
 		public void Play() => state = PlayState.Playing;
-		public void Stop() => state = PlayState.Paused;
 	}
 }
 

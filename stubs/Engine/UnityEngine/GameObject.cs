@@ -104,8 +104,6 @@ public class Behaviour : Component
 public class MonoBehaviour : Behaviour
 {
 	public void Invoke(string methodName, float time) => Life.timers.Add((this, methodName, Time.timeAsDouble + time));
-	public void CancelInvoke() => Life.timers.RemoveAll(t => t.mb == (object)this);
-	public void CancelInvoke(string methodName) => Life.timers.RemoveAll(t => t.mb == (object)this && t.name == methodName);
 }
 
 static class Life

@@ -133,7 +133,6 @@ public static class Debug
 {
 	public static bool Quiet;
 	public static void Log(object message) => Out(LogType.Log, message);
-	public static void LogWarning(object message) => Out(LogType.Warning, message);
 	public static void LogError(object message) => Out(LogType.Error, message);
 	public static void LogException(Exception exception) => Out(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 	static void Out(LogType type, object message, string stack = null)

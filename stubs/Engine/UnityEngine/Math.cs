@@ -61,7 +61,6 @@ public struct Vector3
 	public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 	public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-	public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 	public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
 	public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
 	public override int GetHashCode() => HashCode.Combine(x, y, z);
@@ -156,7 +155,6 @@ public static class Mathf
 	public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
 	public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
 	public static float Clamp01(float v) => Clamp(v, 0, 1);
-	public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 	public static float Sqrt(float f) => MathF.Sqrt(f);
 	public static float Sin(float f) => MathF.Sin(f);
 	public static float Cos(float f) => MathF.Cos(f);

@@ -89,9 +89,7 @@ namespace UnityEngine
 	}
 	public sealed class AudioClip : Object
 	{
-		public float length { get; private set; }
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-			new() { n = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new() { n = name };
 	}
 
 	public class Texture : Object

@@ -187,7 +187,7 @@ namespace BRAMENEX
             // The request path uses the current spaceId and good_id; space 1 and good 42 give
             // spaces/1/good/42 after API.BASE_URL.
             JsonData<GoodData> good = await HttpHelper.Get<JsonData<GoodData>>(API.BASE_URL + string.Format("spaces/{0}/good/{1}", ClientManager.Instance.spaceId, data.good_id));
-            if (this.data != null)
+            if (this && this.data != null && good?.data != null)
             {
                 this.goodData = good.data;
                 this.productId = this.goodData.product_id;

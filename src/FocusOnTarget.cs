@@ -144,13 +144,14 @@ namespace BRAMENEX
         void OnDestroy()
         {
             MessageCenter.RemoveListenerEvent("Orientation", SetCameraTargetRotate);
-            // If destroyed while focused, puts back the FOV, turns the focus camera object off and
-            // shows the local player again.
+            // If destroyed while focused, puts back the FOV, hands the view back from the focus
+            // camera, shows the local player again and gives back player control.
             if (lookAt)
             {
                 FocusOnCamera.Instance.VirtualCamera.m_Lens.FieldOfView = defaultFOV;
-                FocusOnCamera.Instance.gameObject.SetActive(false);
+                FocusOnCamera.Instance.VirtualCamera.Priority = 0;
                 LocalPlayer.Instance.Transform.gameObject.SetActive(true);
+                StringEventSystem.Global.Send<bool>("SetPlayerCtrlAct", true);
             }
         }
 

@@ -215,7 +215,7 @@ namespace BRAMENEX
 			openMap = open;
 			
 			if (MiniMap!=null)
-				MiniMap.gameObject.SetActive(!openMap);
+				MiniMap.gameObject.SetActive(!openMap && ClientManager.Instance.SceneMapSetting.miniMap == MiniMapType.打开);
 			
 			if (CloseMapBtn!=null)
 				CloseMapBtn.gameObject.SetActive(openMap);

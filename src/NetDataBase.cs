@@ -110,7 +110,6 @@ namespace BRAMENEX
         public virtual void RayCast()
         {
             if (gameObject == selectGo) return;
-            selectGo = gameObject;
             Debug.Log("选中 " + gameObject.name + "  " + data.id);
             JObject p = new JObject();
             p.Add("id", data.id);
@@ -124,6 +123,7 @@ namespace BRAMENEX
             dat.Add("request", r);
             dataChannel.SendRequest(dat);
             MessageCenter.SendNotice("admin/material/select",dat,null);
+            selectGo = gameObject;
         }
 
         private async void UpdateMaterial(object o, object sender)
@@ -220,8 +220,7 @@ namespace BRAMENEX
             {
                 LogKit.I("修改 区域 " + changeMatereial.area + " " + changeMatereial.name + "  " + changeMatereial.id + " " +
                          data.url+" --->>> "+changeMatereial.url);
-                data.url = changeMatereial.url;
-                DownLoadData();
+                SetUrl(changeMatereial.url);
             }
         }
 

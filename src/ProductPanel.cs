@@ -36,6 +36,7 @@ namespace BRAMENEX
 	{
 		private IDataChannel dataChannel;
 		private ProductData productData;
+		private CancellationTokenSource commodityCts;
 		public const string Name = "ProductPanel";
 		
 		[SerializeField]
@@ -128,12 +129,15 @@ namespace BRAMENEX
 	        SetOrientation();
 	        DetailsBG.gameObject.SetActive(false);
 	        ShowWindowButton.gameObject.SetActive(mData.enableShowWindowBtn);
-	        GetCommodityData();
+	        commodityCts?.Cancel();
+	        commodityCts = new CancellationTokenSource();
+	        GetCommodityData(commodityCts.Token);
 	        if (mData.interactions != null && mData.interactions.Count > 0)
 	        {
 		        InteractiveButton.gameObject.SetActive(true);
 		        InteractiveButton.onClick.RemoveAllListeners();
 		        InteractiveButton.onClick.AddListener(InteractiveEvent);
+		        interactionIndex = 0;
 		        InteractiveText.text = mData.interactions[0].key;
 	        }
 	        else
@@ -165,6 +169,7 @@ namespace BRAMENEX
 			InteractiveButton.gameObject.SetActive(false);
 			mData.interactions[interactionIndex].interactiveEvent?.Invoke();
 			await Task.Delay((int)(mData.interactions[interactionIndex].time*1000));
+			if (InteractiveButton == null) return;
 			interactionIndex++;
 			if (!(mData.interactions.Count > interactionIndex))
 			{
@@ -219,7 +224,7 @@ namespace BRAMENEX
 
 		protected override void OnClose()
 		{
-			
+			commodityCts?.Cancel();
 		}
 
 		public void OpenUI(bool open)
@@ -237,14 +242,18 @@ namespace BRAMENEX
 
 			
 			var product = await HttpHelper.Get<JsonData<ProductData>>(API.BASE_URL + $"spaces/{ClientManager.Instance.spaceId}/products/{mData.product_id}");
-			if (product!=null)
+			if (token.IsCancellationRequested)
+			{
+				return;
+			}
+			if (product?.data!=null)
 			{
 				productData = product.data;
 				CommodityNameText.text = product.data.name;
 			}
 
 			var price = string.Empty;
-			if ( !string.IsNullOrEmpty(product.data.shop_good_id))
+			if ( !string.IsNullOrEmpty(product?.data?.shop_good_id))
 			{
 				Dictionary<string, string> headers = new Dictionary<string, string>();
 				headers.Add("apply-secret", "<SHOP_APPLY_SECRET>");
@@ -254,7 +263,7 @@ namespace BRAMENEX
 			}
 			else
 			{
-				price = product.data.price;
+				price = product?.data?.price;
 			}
 
 			if (token.IsCancellationRequested)

@@ -106,6 +106,7 @@ namespace BRAMENEX
             cts?.Cancel();
             lookingAt = false;
             data.stayStatus = StayStatus.Dura;
+            data.stayDuration = (float)(System.DateTime.Now - startTime).TotalSeconds;
             UploadData(data);
         }
 

@@ -80,6 +80,11 @@ public class FocusProductTests : EngineTest
         Assert.Equal((0, true, true), (Priority, player.ctrl, bgm.isPlaying));
         Assert.Equal(view.transform.position, Camera.main.transform.position);
         EngineHost.RunUntil(() => Sent(before, "show_components:[\"billboard\",\"chat\"]") != null);
+
+        Click(focus.transform.position);
+        UnityEngine.Object.Destroy(focus.gameObject);
+        EngineHost.Frame();
+        Assert.Equal((0, true), (Priority, player.ctrl));
     }
 
     [Fact]
@@ -138,6 +143,29 @@ public class FocusProductTests : EngineTest
         StandInServer.ToClient("UpdateCollectObject");
         EngineHost.RunUntil(() => chair.obj != model && panel == null);
         Assert.True(model == null && chair.obj.transform.parent == chair.transform && Panel("Chair"));
+    }
+
+    [Fact]
+    public void CollectibleDestroyedBeforeItsGoodArrivesOpensNoPanel()
+    {
+        Scene();
+        var lamp = Collect("none", 0, "g3");
+        EngineHost.Frame();
+        UnityEngine.Object.Destroy(lamp.gameObject);
+        EngineHost.Frame();
+        Thread.Sleep(500);
+        EngineHost.RunFrames(3);
+        Assert.Empty(GameObject.Find("UIRoot").GetComponentsInChildren<ProductPanel>(true));
+    }
+
+    [Fact]
+    public void PanelReopenedForAMissingProductClearsThePrice()
+    {
+        Scene();
+        var panel = UIKit.OpenPanel<ProductPanel>(new ProductPanelData { product_id = "p1" });
+        EngineHost.RunUntil(() => panel.Price.text != "");
+        UIKit.OpenPanel<ProductPanel>(new ProductPanelData { product_id = "none" });
+        EngineHost.RunUntil(() => panel.Price.text == "");
     }
 
     [Fact]

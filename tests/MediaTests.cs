@@ -117,9 +117,11 @@ public class MediaTests : EngineTest
 
         Click(audio.transform.position);
         WaitSent(n, "'function':'admin/material/select','params':{'id':'aud1'}");
+        Assert.Equal((10, 1), (focus.Priority, edits));
+        focus.Priority = 0;
         Request("admin/material/select", "{'id':'vid1'}", "m7sel");
         WaitSent(n, Answer("m7sel", 200));
-        Assert.Equal((10, 1), (focus.Priority, edits));
+        Assert.Equal((10, 2), (focus.Priority, edits));
 
         Request("admin/material/update", $"{{'id':'vid1','url':'{Files}new.mp4'}}", "m7url");
         Request("admin/material/update", "{'id':'aud1','volume':25}", "m7vol");
@@ -136,10 +138,10 @@ public class MediaTests : EngineTest
         Request("admin/material/update", "{'id':'vid1'}", "m7after");
         WaitSent(n, Answer("m7after", 200));
         EnumEventSystem.Global.Send(Command.EDIT_MATERIAL, "VID1");
-        Assert.Equal((10, 2), (focus.Priority, edits));
+        Assert.Equal((10, 3), (focus.Priority, edits));
 
-        EnumEventSystem.Global.Send(Command.CHANGE_MATERIAL_URL, Q($"{{'id':'vid1','url':'{Files}3.mp4'}}"));
-        Assert.Equal(Files + "3.mp4", Vp(video).url);
+        EnumEventSystem.Global.Send(Command.CHANGE_MATERIAL_URL, Q("{'id':'vid1','url':'clip.mp4'}"));
+        Assert.Equal(Local, Vp(video).url);
     }
 
     [Fact]

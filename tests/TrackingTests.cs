@@ -118,6 +118,8 @@ public class TrackingTests : EngineTest
         EngineHost.RunUntil(() => Answered(end, "200"));
         EngineHost.RunFor(Interval * 2);
         Assert.Equal(new[] { Start, Start, Start, Dura }, Statuses(watch.data.id));
+        var durations = Uploads(watch.data.id).Select(u => (float)u["meta"]!["stayDuration"]!).ToList();
+        Assert.True(durations[3] > durations[2]);
         Assert.False(Answered(other));
     }
 

@@ -135,8 +135,7 @@ namespace BRAMENEX
                 if (!string.IsNullOrEmpty(data.object_url))
                 {
                     Debug.Log(gameObject.name + "  " + data.object_url);
-                    GameObject go = await HttpHelper.GetModel(data.object_url);
-                    obj = go;
+                    obj = await HttpHelper.GetModel(data.object_url);
                     obj.SetActive(true);
                     Debug.Log(gameObject.name + "    " + obj.name + "  " + data.object_url);
                 }
@@ -144,8 +143,7 @@ namespace BRAMENEX
                 {
                     // The prefab path is built from object_key; for example, key vase gives
                     // Assets/AssetBundles/Collection/vase.prefab, which is then instantiated.
-                    GameObject go = Instantiate(assetComponent.Load<GameObject>("Assets/AssetBundles/Collection/" + data.object_key + ".prefab"));
-                    obj = go;
+                    obj = Instantiate(assetComponent.Load<GameObject>("Assets/AssetBundles/Collection/" + data.object_key + ".prefab"));
                 }
                 if (obj != null)
                 {

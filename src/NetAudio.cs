@@ -48,9 +48,7 @@ namespace BRAMENEX
 
         protected override async UniTask DownLoadData()
         {
-            AudioSource audioSource = AudioSource;
-            AudioClip clip = await HttpHelper.DownLoadAudio(data.url);
-            audioSource.clip = clip;
+            AudioSource.clip = await HttpHelper.DownLoadAudio(data.url);
             AudioSource.Play();
         }
 

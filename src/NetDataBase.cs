@@ -147,16 +147,14 @@ namespace BRAMENEX
                     if (url != null)
                     {
                         Debug.LogError("url 为空");
-                        var s = url?.ToObject<string>();
-                        await SetUrl(s);
+                        await SetUrl(url.ToObject<string>());
                         
                     }
 
-                    url = jObject.SelectToken("request.params.volume");
-                    if (url != null)
+                    var volume = jObject.SelectToken("request.params.volume");
+                    if (volume != null)
                     {
-                        float? s = url?.ToObject<float>();
-                        await SetVolume(s.Value);
+                        await SetVolume(volume.ToObject<float>());
                     }
 
                     dataChannel.SendResponse(jObject.GetRequestUuid());

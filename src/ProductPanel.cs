@@ -208,7 +208,7 @@ namespace BRAMENEX
 			else
 			{
 				Pos.localScale = Vector3.one;
-				Pos.localEulerAngles = new Vector3(0, 0, 0);
+				Pos.localEulerAngles = Vector3.zero;
 			}
 		}
 

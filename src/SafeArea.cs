@@ -30,7 +30,7 @@ namespace BRAMENEX
             {
                 Vector2 viewport = ClientManager.Instance.viewport.Value;
 
-                if (viewport.x / viewport.y > (float)Screen.width / (float)Screen.height)
+                if (viewport.x / viewport.y > (float)Screen.width / Screen.height)
                 {
                     var height = viewport.y * Screen.width / viewport.x;
                     height = (Screen.height - height) / 2;

@@ -62,10 +62,10 @@ namespace BRAMENEX
         private bool Zoomable = false;
 
         //滑动查看
-        private float timeFactor = 0.3f; //双击间隔
+        private float doubleClickInterval = 0.3f; //双击间隔
         /// <summary>
         /// Set by the first press of a double click. It is cleared by the second press, or once
-        /// timeFactor seconds (0.3) pass without one.
+        /// doubleClickInterval seconds (0.3) pass without one.
         /// </summary>
         private bool oneClick = false;
 
@@ -191,7 +191,7 @@ namespace BRAMENEX
                         CameraTarget.transform.rotation = _defaultRot;
                     }
                 }
-                else if (oneClick && (Time.time - timerForDoubleClick > timeFactor))
+                else if (oneClick && (Time.time - timerForDoubleClick > doubleClickInterval))
                     oneClick = false;
 
                 if (Input.GetMouseButtonDown(0))

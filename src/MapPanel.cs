@@ -119,8 +119,8 @@ namespace BRAMENEX
 		
 		private void SetMinimapPos(object data, object sender)
 		{
-			var safaArea = ClientManager.Instance.minimapSize;
-			if (safaArea==null)
+			var minimapSize = ClientManager.Instance.minimapSize;
+			if (minimapSize==null)
 			{
 				return;
 			}

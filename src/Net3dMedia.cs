@@ -8,14 +8,14 @@ namespace BRAMENEX
     [AddComponentMenu("")]
     public class Net3dMedia : NetVideo
     {
-        private FocusOnTarget focusOnPicture;
+        private FocusOnTarget focusOn;
 
         protected override void Start()
         {
             base.Start();
-            focusOnPicture = GetComponent<FocusOnTarget>();
-            focusOnPicture.OnLookAt += OnFocus;
-            focusOnPicture.OnCancelLookAt += OnCancelFocus;
+            focusOn = GetComponent<FocusOnTarget>();
+            focusOn.OnLookAt += OnFocus;
+            focusOn.OnCancelLookAt += OnCancelFocus;
             MessageCenter.AddListenerEvent("view_item_end", LookAtEnd).UnRegisterWhenGameObjectDestroyed(gameObject);
         }
 
@@ -27,7 +27,7 @@ namespace BRAMENEX
                 var select = jObject.SelectToken("request.params.id");
                 if (select != null && select.ToString() == data.id)
                 {
-                    focusOnPicture.CancelLookAt();
+                    focusOn.CancelLookAt();
                 }
             }
         }

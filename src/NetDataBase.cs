@@ -213,12 +213,12 @@ namespace BRAMENEX
 
         void SetMaterial(int cmd, object[] obj)
         {
-            var changeMatereial = JsonConvert.DeserializeObject<MaterialItem>(obj[0] as string ?? string.Empty);
-            if (changeMatereial.id == data.id)
+            var changeMaterial = JsonConvert.DeserializeObject<MaterialItem>(obj[0] as string ?? string.Empty);
+            if (changeMaterial.id == data.id)
             {
-                LogKit.I("修改 区域 " + changeMatereial.area + " " + changeMatereial.name + "  " + changeMatereial.id + " " +
-                         data.url+" --->>> "+changeMatereial.url);
-                SetUrl(changeMatereial.url);
+                LogKit.I("修改 区域 " + changeMaterial.area + " " + changeMaterial.name + "  " + changeMaterial.id + " " +
+                         data.url+" --->>> "+changeMaterial.url);
+                SetUrl(changeMaterial.url);
             }
         }
 

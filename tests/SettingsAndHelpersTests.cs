@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Tests;
 
-public class CoreJobsTests : EngineTest
+public class SettingsAndHelpersTests : EngineTest
 {
     static void SetOverride(string name, object value) =>
         typeof(SettingManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, value);
